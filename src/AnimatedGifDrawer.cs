@@ -92,7 +92,7 @@ public class AnimatedGifDrawer
 				byte extensionType = this.bytes[index++];
 				if (extensionType == 255)
 				{
-					if (!AnimatedGifDrawer.HasBytes(this.bytes, index, 11u))
+					if (!AnimatedGifDrawer.HasBytes(this.bytes, ++index, 11u))
 					{
 						this.result = null;
 						this.isDoneInt = true;
@@ -389,7 +389,7 @@ public class AnimatedGifDrawer
 				}
 				else if (gif != null && gif.frames.Count > 0)
 				{
-					texture2D = AnimatedGifDrawer.GenerateTexture(colorTable, gif.canvasSize, indices, left, top, width, height, gc, gif.frames[gif.frames.Count - 1].tex);
+					texture2D = AnimatedGifDrawer.GenerateTexture(colorTable, gif.canvasSize, indices, left, top, width, height, gc, gif.frames[i].tex);
 				}
 				else if (gc.transparency)
 				{
@@ -452,7 +452,7 @@ public class AnimatedGifDrawer
 		{
 			if ((!gc.transparency || colorIndex != gc.transparentColIndex) && colorTable != null && colorIndex < colorTable.Length)
 			{
-				texture2D.SetPixel((int)(left + pixelIndex % width), (int)(height - pixelIndex / width + rowOffset), colorTable[colorIndex]);
+				texture2D.SetPixel((int)(left + pixelIndex % width), (int)(height - 1 - pixelIndex / width + rowOffset), colorTable[colorIndex]);
 			}
 			pixelIndex++;
 		}
@@ -470,7 +470,7 @@ public class AnimatedGifDrawer
 		{
 			if (colorIndex == gc.transparentColIndex || (colorTable != null && colorIndex < colorTable.Length))
 			{
-				texture2D.SetPixel((int)(left + pixelIndex % width), (int)(height - pixelIndex / width + rowOffset), (colorIndex == gc.transparentColIndex) ? clear : colorTable[colorIndex]);
+				texture2D.SetPixel((int)(left + pixelIndex % width), (int)(height - 1 - pixelIndex / width + rowOffset), (colorIndex == gc.transparentColIndex) ? clear : colorTable[colorIndex]);
 			}
 			pixelIndex++;
 		}
@@ -487,7 +487,7 @@ public class AnimatedGifDrawer
 		{
 			if (colorTable != null && colorIndex < colorTable.Length)
 			{
-				texture2D.SetPixel((int)(left + pixelIndex % width), (int)(height - pixelIndex / width + rowOffset), colorTable[colorIndex]);
+				texture2D.SetPixel((int)(left + pixelIndex % width), (int)(height - 1 - pixelIndex / width + rowOffset), colorTable[colorIndex]);
 			}
 			pixelIndex++;
 		}

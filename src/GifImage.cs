@@ -103,7 +103,7 @@ public class GifImage
 		public GifFrame()
 		{
 			this.tex = null;
-			this.delayTime = 0f;
+			this.delayTime = 0.016f;
 			this.disposalMethod = GifImage.GifFrame.DisposalMethod.NoneSpec;
 		}
 
