@@ -33,11 +33,11 @@ public abstract class SdkTest : IDisposable
 	}
 
 	/// <summary>
-	/// Runs frames of 20 ms until the condition holds, for ten seconds at the most.
+	/// Runs frames of 20 ms in real time until the condition holds, for ten seconds at the most.
 	/// </summary>
-	protected static bool RunUntil(Func<bool> condition)
+	protected static bool RunUntil(Func<bool> condition, float seconds = 10)
 	{
-		for (int i = 0; i < 500 && !condition(); i++)
+		for (int i = 0; i < seconds * 50 && !condition(); i++)
 		{
 			Thread.Sleep(20);
 			Engine.Step(0.02f);

@@ -54,9 +54,9 @@ namespace Syvotor
 				PlayerPrefs.DeleteKey(PIXEL_URL_PREFS_KEY + i.ToString());
 			}
 
-			// Stays disabled when nothing was saved, so Update costs nothing until AddPixelToSend
-			// re-enables it.
-			if (pixel_qty > 0)
+			// Stays disabled when the queue is empty (nothing saved, nothing added before Start), so
+			// Update costs nothing until AddPixelToSend re-enables it.
+			if (pixelsToSend.Count > 0)
 				enabled = true;
 			else
 				enabled = false;
