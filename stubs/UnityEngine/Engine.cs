@@ -111,9 +111,7 @@ namespace UnityEngine
 			foreach (MonoBehaviour behaviour in behaviours.ToArray())
 				Destroy(behaviour.gameObject);
 			Flush();
-			coroutines.Clear();
 			PlayerPrefs.Unload();
-			Time.Restart();
 		}
 
 		private static void Pass(string message)

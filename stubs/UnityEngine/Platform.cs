@@ -98,7 +98,7 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// Sends OnApplicationQuit, destroys everything and saves PlayerPrefs; the next frame starts a new session.
+		/// Sends OnApplicationQuit, destroys everything and saves PlayerPrefs, which a new session reads again.
 		/// </summary>
 		public static void Quit()
 		{
@@ -115,11 +115,6 @@ namespace UnityEngine
 		public static float realtimeSinceStartup
 		{
 			get { return (float)sinceStartup.Elapsed.TotalSeconds; }
-		}
-
-		internal static void Restart()
-		{
-			sinceStartup.Restart();
 		}
 	}
 
