@@ -64,6 +64,10 @@ public class AnimatedGifDrawer
 				yield break;
 			}
 		}
+		else
+		{
+			index = 13u;
+		}
 		bool ended = false;
 		while (!ended)
 		{
@@ -185,6 +189,11 @@ public class AnimatedGifDrawer
 								yield break;
 							}
 						}
+						else
+						{
+							// Any other extension is read again from its introducer by the loop.
+							index -= 2u;
+						}
 					}
 					else if (this.bytes[index++] == 44)
 					{
@@ -289,6 +298,7 @@ public class AnimatedGifDrawer
 		nextToRead += 2u;
 		uint height = ((uint)bytes[nextToRead + 1] << 8) + bytes[nextToRead];
 		nextToRead += 2u;
+		bool interlaced = (bytes[nextToRead] & 64) != 0;
 		if ((bytes[nextToRead] & 128) != 0)
 		{
 			colorTable = AnimatedGifDrawer.ReadColorTable(bytes, ref nextToRead, false);
@@ -359,6 +369,23 @@ public class AnimatedGifDrawer
 				nextToRead += 1u;
 			}
 		}
+		if (interlaced && indices.Count == pixelCount)
+		{
+			// Rows are stored in four passes: every 8th row from row 0, every 8th from 4, every 4th
+			// from 2, then every 2nd from 1.
+			int[] passStart = { 0, 4, 2, 1 };
+			int[] passStep = { 8, 8, 4, 2 };
+			int[] rows = new int[pixelCount];
+			int storedRow = 0;
+			for (int pass = 0; pass < 4; pass++)
+			{
+				for (int row = passStart[pass]; row < height; row += passStep[pass])
+				{
+					indices.CopyTo(storedRow++ * (int)width, rows, row * (int)width, (int)width);
+				}
+			}
+			indices = new List<int>(rows);
+		}
 		if (gc != null)
 		{
 			gifFrame.delayTime = gc.delayTime;
@@ -401,6 +428,7 @@ public class AnimatedGifDrawer
 				}
 				break;
 			}
+			case GifImage.GifFrame.DisposalMethod.NoneSpec:
 			case GifImage.GifFrame.DisposalMethod.DoNotDispose:
 				if (gif != null && gif.frames.Count > 0)
 				{
@@ -415,7 +443,6 @@ public class AnimatedGifDrawer
 					texture2D = AnimatedGifDrawer.GenerateTexture(colorTable, gif.canvasSize, indices, left, top, width, height);
 				}
 				break;
-			case GifImage.GifFrame.DisposalMethod.NoneSpec:
 			default:
 				if (gc.transparency)
 				{

@@ -185,6 +185,24 @@ public class AdTests : SdkTest
 	}
 
 	[Fact]
+	public void AnAnswerThatIsNoAdFailsTheLoadAndTheNextLoadGoesOn()
+	{
+		TestBanner banner = Banner(new Rect(0, 0.8f, 1, 0.2f));
+		Assert.True(RunUntil(() => UrlBuilder.GetInstance("p").isReady));
+		// The router's answer has no status.
+		UrlBuilder.EXCHANGE_URL = "http://ad.sampleads.example/get_sizes";
+
+		banner.LoadAd();
+		Assert.True(RunUntil(() => banner.calls.Count > 0));
+		UrlBuilder.EXCHANGE_URL = "http://exchange.sampleads.example/ad";
+		banner.LoadAd();
+
+		Assert.True(RunUntil(() => banner.calls.Count > 1));
+		Assert.StartsWith("failed: ", banner.calls[0]);
+		Assert.Equal("shown", banner.calls[1]);
+	}
+
+	[Fact]
 	public void TapOnTheAdOpensItsPageAndSendsTheClickPixel()
 	{
 		TestBanner banner = Banner(new Rect(0, 0.8f, 1, 0.2f));

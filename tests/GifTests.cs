@@ -46,6 +46,10 @@ public class GifTests : SdkTest
 		Assert.Equal(0.25f, gif.frames[1].delayTime);
 		Assert.Equal(new[] { RED, GREEN, BLUE, WHITE }, new[] { Pixel(gif, 0, 0, 0), Pixel(gif, 0, 1, 0), Pixel(gif, 0, 0, 1), Pixel(gif, 0, 1, 1) });
 		Assert.Equal(new[] { WHITE, GREEN }, new[] { Pixel(gif, 1, 0, 0), Pixel(gif, 1, 0, 1) });
+
+		// No global colour table, and rows stored by the interlace passes: 0, 4, 2, then 1 and 3.
+		gif = Decode(new GifWriter("GIF89a", 1, 5).Image(0, 0, 1, 5, new[] { 0, 1, 2, 1, 3 }, new uint[] { RED, GREEN, BLUE, WHITE }, true).End());
+		Assert.Equal(new[] { RED, GREEN, BLUE, WHITE, GREEN }, new[] { Pixel(gif, 0, 0, 0), Pixel(gif, 0, 0, 1), Pixel(gif, 0, 0, 2), Pixel(gif, 0, 0, 3), Pixel(gif, 0, 0, 4) });
 	}
 
 	[Fact]
@@ -57,10 +61,13 @@ public class GifTests : SdkTest
 			// Transparent index 3 over a red canvas; a local colour table.
 			.Control(RESTORE_TO_PREVIOUS, 10, 3).Image(0, 0, 2, 1, new[] { 1, 3 }, new uint[] { WHITE, BLUE, RED, GREEN })
 			// The frame before is undone, so this one draws over the red canvas.
-			.Control(0, 10).Image(1, 1, 1, 1, new[] { 2 }).End());
+			.Control(0, 10).Image(1, 1, 1, 1, new[] { 2 })
+			// No disposal given: the frame before stays.
+			.Control(0, 10).Image(0, 0, 1, 1, new[] { 3 }).End());
 
 		Assert.Equal(new[] { BLUE, RED, RED, RED }, new[] { Pixel(gif, 1, 0, 0), Pixel(gif, 1, 1, 0), Pixel(gif, 1, 0, 1), Pixel(gif, 1, 1, 1) });
 		Assert.Equal(new[] { RED, RED, RED, BLUE }, new[] { Pixel(gif, 2, 0, 0), Pixel(gif, 2, 1, 0), Pixel(gif, 2, 0, 1), Pixel(gif, 2, 1, 1) });
+		Assert.Equal(new[] { WHITE, RED, RED, BLUE }, new[] { Pixel(gif, 3, 0, 0), Pixel(gif, 3, 1, 0), Pixel(gif, 3, 0, 1), Pixel(gif, 3, 1, 1) });
 
 		// A transparent pixel with nothing kept below it is clear.
 		GifImage first = Decode(new GifWriter("GIF89a", 2, 1, RED, GREEN, BLUE, WHITE).Control(0, 10, 1).Image(0, 0, 2, 1, new[] { 1, 2 }).End());

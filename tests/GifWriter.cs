@@ -14,7 +14,7 @@ public class GifWriter
 		bytes.AddRange(Encoding.ASCII.GetBytes(version));
 		Short(width);
 		Short(height);
-		bytes.AddRange(new byte[] { 0xF1, 0, 0 });
+		bytes.AddRange(new byte[] { (byte)(globalColors.Length > 0 ? 0xF1 : 0), 0, 0 });
 		Colors(globalColors);
 	}
 
@@ -37,14 +37,17 @@ public class GifWriter
 		return this;
 	}
 
-	public GifWriter Image(int left, int top, int width, int height, int[] indices, uint[] localColors = null)
+	/// <summary>
+	/// An image; when interlaced, the indices are given in the order of the four passes.
+	/// </summary>
+	public GifWriter Image(int left, int top, int width, int height, int[] indices, uint[] localColors = null, bool interlaced = false)
 	{
 		bytes.Add(0x2C);
 		Short(left);
 		Short(top);
 		Short(width);
 		Short(height);
-		bytes.Add((byte)(localColors == null ? 0 : 0x81));
+		bytes.Add((byte)((localColors == null ? 0 : 0x81) | (interlaced ? 0x40 : 0)));
 		if (localColors != null)
 			Colors(localColors);
 

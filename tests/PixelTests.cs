@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using Syvotor;
 using UnityEngine;
@@ -21,6 +23,15 @@ public class PixelTests : SdkTest
 
 		Assert.True(RunUntil(() => server.hits.Count > 1));
 		Assert.Equal(new[] { "imps.sampleads.example?n=new", "imps.sampleads.example?n=saved" }, server.hits);
+
+		// Killed now, with no OnApplicationQuit: the next session finds PlayerPrefs as Start saved them.
+		string prefs = Path.Combine(AppContext.BaseDirectory, "PlayerPrefs.json");
+		string saved = File.ReadAllText(prefs);
+		Application.Quit();
+		File.WriteAllText(prefs, saved);
+		PixelMgr pixels = PixelMgr.GetInstance();
+		RunFrames(1);
+		Assert.False(pixels.enabled);
 	}
 
 	[Fact]

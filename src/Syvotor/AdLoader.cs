@@ -29,7 +29,19 @@ namespace Syvotor
         {
             if (loadRoutine != null)
                 if (www == null || www.isDone)
-                    loadRoutine.MoveNext();
+                {
+                    // An answer that is not an ad throws in the routine; the load then fails as any
+                    // other, so the parent is told and may load again.
+                    try
+                    {
+                        loadRoutine.MoveNext();
+                    }
+                    catch (Exception e)
+                    {
+                        parent.AdLoadFailed("Ad load failed, " + e.Message);
+                        Destroy(this);
+                    }
+                }
         }
 
         private IEnumerator LoadProper()
@@ -53,7 +65,7 @@ namespace Syvotor
 
             string jsonStr = www.text;
             // Anything other than a JSON object gives null here, and the index on the next line
-            // then throws.
+            // then throws, which Update reports as a failed load.
             var jsonObj = Json.Deserialize(jsonStr) as Dictionary<string, object>;
 
             if (!jsonObj["status"].Equals("ok"))
@@ -94,7 +106,7 @@ namespace Syvotor
             }
 
             // The first six bytes of the file are read as characters to sniff the format. A
-            // download shorter than six bytes throws here.
+            // download shorter than six bytes throws here, which Update reports as a failed load.
             string header = "";
             for (int i = 0; i < 6; i++)
             {

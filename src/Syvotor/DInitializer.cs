@@ -48,9 +48,8 @@ namespace Syvotor
             var bHeights = new int[jsonArray.Count][];
             for (int i = 0; i < jsonArray.Count; i++)
             {
-                // A direct cast to int. It throws if the JSON parser stored the number as another
-                // type.
-                bWidths[i] = (int)jsonArray[i];
+                // Converted rather than cast, as the JSON parser stores whole numbers as long.
+                bWidths[i] = System.Convert.ToInt32(jsonArray[i]);
             }
 
             for (int i = 0; i < bWidths.Length; i++)
@@ -60,7 +59,7 @@ namespace Syvotor
                 bHeights[i] = new int[jsonArray.Count];
                 for (int j = 0; j < jsonArray.Count; j++)
                 {
-                    bHeights[i][j] = (int)jsonArray[j];
+                    bHeights[i][j] = System.Convert.ToInt32(jsonArray[j]);
                 }
             }
 
@@ -72,7 +71,7 @@ namespace Syvotor
             var iHeights = new int[jsonArray.Count][];
             for (int i = 0; i < jsonArray.Count; i++)
             {
-                iWidths[i] = (int)jsonArray[i];
+                iWidths[i] = System.Convert.ToInt32(jsonArray[i]);
             }
 
             for (int i = 0; i < iWidths.Length; i++)
@@ -82,7 +81,7 @@ namespace Syvotor
                 iHeights[i] = new int[jsonArray.Count];
                 for (int j = 0; j < jsonArray.Count; j++)
                 {
-                    iHeights[i][j] = (int)jsonArray[j];
+                    iHeights[i][j] = System.Convert.ToInt32(jsonArray[j]);
                 }
             }
 

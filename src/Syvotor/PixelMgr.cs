@@ -45,14 +45,16 @@ namespace Syvotor
 		// Use this for initialization
 		void Start() 
 		{
-			// Restored entries are deleted as they are read, so each saved URL is loaded once;
-			// they come before anything queued earlier in this session only if Awake ran first.
+			// Restored entries and their count are deleted as they are read, so each saved URL is
+			// loaded once, even if the app is killed before OnApplicationQuit; they come before
+			// anything queued earlier in this session only if Awake ran first.
 			int pixel_qty = PlayerPrefs.GetInt(PIXEL_QTY_PREFS_KEY, 0);
 			for(int i = 0; i < pixel_qty; i++)
 			{
 				pixelsToSend.Add(PlayerPrefs.GetString(PIXEL_URL_PREFS_KEY + i.ToString()));
 				PlayerPrefs.DeleteKey(PIXEL_URL_PREFS_KEY + i.ToString());
 			}
+			PlayerPrefs.DeleteKey(PIXEL_QTY_PREFS_KEY);
 
 			// Stays disabled when the queue is empty (nothing saved, nothing added before Start), so
 			// Update costs nothing until AddPixelToSend re-enables it.
@@ -83,6 +85,7 @@ namespace Syvotor
 					return;
 				}
 
+				www.Dispose();
 				www = null;
 			}
 
@@ -114,8 +117,8 @@ namespace Syvotor
 			{
 				instance = null;
 
-				// An unfinished request is re-queued so it is saved rather than lost.
-				if (www != null && !www.isDone)
+				// An unfinished or failed request is re-queued so it is saved rather than lost.
+				if (www != null && (!www.isDone || www.error != null))
 				{
 					pixelsToSend.Add(www.url);
 					www.Dispose();

@@ -101,9 +101,8 @@ namespace Syvotor
 				url += "&loc_age=" + WWW.EscapeURL(Input.location.lastData.timestamp.ToString());
 				url += "&loc_prec=" + WWW.EscapeURL(Input.location.lastData.horizontalAccuracy.ToString());
 			}
-			// Only ScreenOrientation.Landscape counts as horizontal; every other value is sent as
-			// "v".
-			url += "&orientation=" + (Screen.orientation == ScreenOrientation.Landscape ? "h" : "v");
+			// Both landscape values count as horizontal; every other value is sent as "v".
+			url += "&orientation=" + (Screen.orientation == ScreenOrientation.Landscape || Screen.orientation == ScreenOrientation.LandscapeRight ? "h" : "v");
 			url += "&devtime=" + WWW.EscapeURL(((long)DateTime.UtcNow.ToUniversalTime().Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds).ToString());
 	
 			if (age > 0)

@@ -8,7 +8,7 @@ namespace MiniJSON
 	public static class Json
 	{
 		/// <summary>
-		/// Objects as Dictionary&lt;string, object&gt;, arrays as List&lt;object&gt;, whole numbers as int, other
+		/// Objects as Dictionary&lt;string, object&gt;, arrays as List&lt;object&gt;, whole numbers as long, other
 		/// numbers as double, strings, bool and null; null for text that is not JSON.
 		/// </summary>
 		public static object Deserialize(string json)
@@ -41,8 +41,8 @@ namespace MiniJSON
 				case JsonValueKind.String:
 					return element.GetString();
 				case JsonValueKind.Number:
-					int whole;
-					return element.TryGetInt32(out whole) ? (object)whole : element.GetDouble();
+					long whole;
+					return element.TryGetInt64(out whole) ? (object)whole : element.GetDouble();
 				case JsonValueKind.True:
 					return true;
 				case JsonValueKind.False:

@@ -11,7 +11,8 @@ namespace UnityEngine
 	public enum ScreenOrientation
 	{
 		Portrait = 1,
-		Landscape = 3
+		Landscape = 3,
+		LandscapeRight = 4
 	}
 
 	public static class Screen
