@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using Syvotor;
@@ -25,10 +24,9 @@ public class PixelTests : SdkTest
 		Assert.Equal(new[] { "imps.sampleads.example?n=new", "imps.sampleads.example?n=saved" }, server.hits);
 
 		// Killed now, with no OnApplicationQuit: the next session finds PlayerPrefs as Start saved them.
-		string prefs = Path.Combine(AppContext.BaseDirectory, "PlayerPrefs.json");
-		string saved = File.ReadAllText(prefs);
+		string saved = File.ReadAllText(prefsFile);
 		Application.Quit();
-		File.WriteAllText(prefs, saved);
+		File.WriteAllText(prefsFile, saved);
 		PixelMgr pixels = PixelMgr.GetInstance();
 		RunFrames(1);
 		Assert.False(pixels.enabled);

@@ -15,11 +15,12 @@ using Xunit;
 public abstract class SdkTest : IDisposable
 {
 	protected static readonly AdServer server = new AdServer(0, Path.Combine(AppContext.BaseDirectory, "creatives"));
+	protected static readonly string prefsFile = Path.Combine(AppContext.BaseDirectory, "PlayerPrefs.json");
 
 	protected SdkTest()
 	{
 		Application.Quit();
-		File.Delete(Path.Combine(AppContext.BaseDirectory, "PlayerPrefs.json"));
+		File.Delete(prefsFile);
 		HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + server.port);
 		Screen.SetResolution(800, 480, true);
 		while (server.hits.TryDequeue(out _))
