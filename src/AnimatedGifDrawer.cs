@@ -51,7 +51,7 @@ public class AnimatedGifDrawer
 		Color32[] globalColorTable = null;
 		uint index = 10u;
 		this.result = new GifImage();
-		this.result.canvasSize = new Vector2((float)((this.bytes[7] << 8) + this.bytes[6]), (float)((this.bytes[9] << 8) + this.bytes[8]));
+		this.result.canvasSize = new Vector2((this.bytes[7] << 8) + this.bytes[6], (this.bytes[9] << 8) + this.bytes[8]);
 		bool hasGlobalColorTable = (128 & this.bytes[10]) != 0;
 		if (hasGlobalColorTable)
 		{

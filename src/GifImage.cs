@@ -83,7 +83,7 @@ public class GifImage
 
 	public void OnGUI()
 	{
-		GUI.Box(new Rect(0f, 0f, (float)this.frames[0].tex.width, (float)this.frames[0].tex.height), this.frames[this.currentFrame].tex);
+		GUI.Box(new Rect(0f, 0f, this.frames[0].tex.width, this.frames[0].tex.height), this.frames[this.currentFrame].tex);
 	}
 
 	public GifImage.GifFrame GetCurrentFrame()

@@ -83,7 +83,7 @@ namespace Syvotor
             {
                 if (currentAd is GifAdvertisement)
                 {
-                    ((GifAdvertisement)currentAd).Update();
+                    currentAd.Update();
                     // The drawn texture is refreshed each frame from the current GIF frame.
                     tex = currentAd.tex;
                 }

@@ -92,7 +92,7 @@ namespace Syvotor
 			if (!isBanner)
 				return SnapAdSize(size, true);
 
-			return Vector3.zero;
+			return Vector2.zero;
 		}
 	}
 }

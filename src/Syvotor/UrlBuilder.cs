@@ -64,7 +64,7 @@ namespace Syvotor
 
 		public static string BuildInitUrl(string id)
 		{
-			return ROUTER_URL + GetInstance(id).BuildUrl(id, Vector3.zero, Gender.Unknown, -1);
+			return ROUTER_URL + GetInstance(id).BuildUrl(id, Vector2.zero, Gender.Unknown, -1);
 		}
 
 		public static string BuildExchangeUrl(string id, Vector2 adSize, Gender gender, int age, bool isBanner)
@@ -103,7 +103,7 @@ namespace Syvotor
 			}
 			// Both landscape values count as horizontal; every other value is sent as "v".
 			url += "&orientation=" + (Screen.orientation == ScreenOrientation.Landscape || Screen.orientation == ScreenOrientation.LandscapeRight ? "h" : "v");
-			url += "&devtime=" + WWW.EscapeURL(((long)DateTime.UtcNow.ToUniversalTime().Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds).ToString());
+			url += "&devtime=" + WWW.EscapeURL(((long)DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds).ToString());
 	
 			if (age > 0)
 				url += "&age=" + age;

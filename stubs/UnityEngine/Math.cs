@@ -28,21 +28,9 @@ namespace UnityEngine
 			return new Vector2(a.x - b.x, a.y - b.y);
 		}
 
-		public static implicit operator Vector2(Vector3 v)
+		public static Vector2 zero
 		{
-			return new Vector2(v.x, v.y);
-		}
-	}
-
-	public struct Vector3
-	{
-		public float x;
-		public float y;
-		public float z;
-
-		public static Vector3 zero
-		{
-			get { return new Vector3(); }
+			get { return new Vector2(); }
 		}
 	}
 
