@@ -121,11 +121,11 @@ namespace Syvotor
             {
                 AnimatedGifDrawer gifDrawer = new AnimatedGifDrawer();
                 gifDrawer.bytes = www.bytes;
-                IEnumerator b = gifDrawer.getFromBytes();
+                IEnumerator decodeRoutine = gifDrawer.getFromBytes();
 
                 // The decoder runs in steps, one per frame, until it reports isDone.
                 while (!gifDrawer.isDone)
-                    yield return b.MoveNext();
+                    yield return decodeRoutine.MoveNext();
 
                 if (gifDrawer.isError)
                 {

@@ -114,12 +114,12 @@ namespace Syvotor
             timeSinceLoad = 0;
         }
 
-        internal sealed override bool GUIPrintAd(Rect adPos, Texture2D tex, GUIStyle adGUIStile)
+        internal sealed override bool GUIPrintAd(Rect adPos, Texture2D tex, GUIStyle adGUIStyle)
         {
             // Draws at finalAdPos and ignores the adPos parameter. The invisible button over the
             // same area reports a tap.
             GUI.DrawTexture(finalAdPos, tex);
-            return GUI.Button(finalAdPos, string.Empty, adGUIStile);
+            return GUI.Button(finalAdPos, string.Empty, adGUIStyle);
         }
 
         #endregion

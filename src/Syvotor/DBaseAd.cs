@@ -43,7 +43,7 @@ namespace Syvotor
         #endregion
 
         #region Private
-        private GUIStyle adGUIStile;
+        private GUIStyle adGUIStyle;
         private Texture2D tex;
         private AdLoader adLoader;
         private bool loadSoon;
@@ -55,7 +55,7 @@ namespace Syvotor
         #region Interface
 
         #region Internal
-        internal abstract bool GUIPrintAd(Rect adPos, Texture2D tex, GUIStyle adGUIStile);
+        internal abstract bool GUIPrintAd(Rect adPos, Texture2D tex, GUIStyle adGUIStyle);
 
         internal abstract Rect GetAdDimensions();
 
@@ -69,7 +69,7 @@ namespace Syvotor
         protected virtual void Start()
         {
             currentAd = null;
-            adGUIStile = new GUIStyle();
+            adGUIStyle = new GUIStyle();
 
             // Starts the init request early so that the settings may already be ready by the first
             // LoadAd.
@@ -105,7 +105,7 @@ namespace Syvotor
         {
             if (tex != null)
             {
-                if (GUIPrintAd(finalAdPos, tex, adGUIStile))
+                if (GUIPrintAd(finalAdPos, tex, adGUIStyle))
                 {
                     AdClicked();
                 }
@@ -200,13 +200,13 @@ namespace Syvotor
             // The ratio of the screen space to the creative. Only when both axes have room for
             // more than 1.5x is the ad scaled up, uniformly, by the smaller ratio. For example, a
             // 320x50 ad in a 960x200 space gives ratios of 3 and 4, so it is drawn at 960x150.
-            Vector2 a = new Vector2(finalAdPos.width / currentAd.size.x, finalAdPos.height / currentAd.size.y);
-            if (a.x > 1.5f && a.y > 1.5f)
+            Vector2 ratio = new Vector2(finalAdPos.width / currentAd.size.x, finalAdPos.height / currentAd.size.y);
+            if (ratio.x > 1.5f && ratio.y > 1.5f)
             {
-                if (a.x > a.y)
-                    currentAd.size = currentAd.size * a.y;
+                if (ratio.x > ratio.y)
+                    currentAd.size = currentAd.size * ratio.y;
                 else
-                    currentAd.size = currentAd.size * a.x;
+                    currentAd.size = currentAd.size * ratio.x;
             }
 
             // The ad is aligned inside the whole space before the rectangle is shrunk to the ad's
@@ -226,23 +226,23 @@ namespace Syvotor
 
         private Vector2 AlignAd(Rect adPos, Vector2 adSize)
         {
-            AdAlignment a = GetAlignment();
+            AdAlignment alignment = GetAlignment();
 
-            if (a == AdAlignment.TopLeft)
+            if (alignment == AdAlignment.TopLeft)
                 return adPos.position;
-            if (a == AdAlignment.TopCenter)
+            if (alignment == AdAlignment.TopCenter)
                 return new Vector2(adPos.center.x - adSize.x * 0.5f, adPos.y);
-            if (a == AdAlignment.TopRight)
+            if (alignment == AdAlignment.TopRight)
                 return new Vector2(adPos.xMax - adSize.x, adPos.y);
-            if (a == AdAlignment.CenterLeft)
+            if (alignment == AdAlignment.CenterLeft)
                 return new Vector2(adPos.x, adPos.center.y - adSize.y * 0.5f);
-            if (a == AdAlignment.Center)
+            if (alignment == AdAlignment.Center)
                 return adPos.center - adSize * 0.5f;
-            if (a == AdAlignment.CenterRight)
+            if (alignment == AdAlignment.CenterRight)
                 return new Vector2(adPos.xMax - adSize.x, adPos.center.y - adSize.y * 0.5f);
-            if (a == AdAlignment.BottomLeft)
+            if (alignment == AdAlignment.BottomLeft)
                 return new Vector2(adPos.x, adPos.yMax - adSize.y);
-            if (a == AdAlignment.BottomCenter)
+            if (alignment == AdAlignment.BottomCenter)
                 return new Vector2(adPos.center.x - adSize.x * 0.5f, adPos.yMax - adSize.y);
 
             //Bottom-right

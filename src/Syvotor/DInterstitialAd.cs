@@ -74,7 +74,7 @@ namespace Syvotor
 
         #region Overriden From DBaseAd
 
-        internal sealed override bool GUIPrintAd(Rect adPos, Texture2D tex, GUIStyle adGUIStile)
+        internal sealed override bool GUIPrintAd(Rect adPos, Texture2D tex, GUIStyle adGUIStyle)
         {
             if (backdrop != null)
             {
@@ -99,7 +99,7 @@ namespace Syvotor
             GUI.DrawTexture(finalAdPos, tex);
             // A tap on the ad is handled before the close button, so both cannot fire in the same
             // GUI event.
-            if (GUI.Button(finalAdPos, string.Empty, adGUIStile))
+            if (GUI.Button(finalAdPos, string.Empty, adGUIStyle))
             {
                 return true;
             }

@@ -51,10 +51,10 @@ namespace Syvotor
 			InitArrays();
 
 			// Created in Start so the size tables are filled before the initializer runs.
-			GameObject id = new GameObject("D'Initializer");
-			id.AddComponent<DInitializer>();
+			GameObject initializerGO = new GameObject("D'Initializer");
+			initializerGO.AddComponent<DInitializer>();
                         
-			id.GetComponent<DInitializer>().id = this.id;
+			initializerGO.GetComponent<DInitializer>().id = this.id;
 		}
 
 		void OnApplicationQuit()
