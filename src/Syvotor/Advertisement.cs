@@ -81,9 +81,8 @@ namespace Syvotor
 
         public override void Update()
         {
-            // The frame advances by one step on every call, so playback speed depends on the frame
-            // rate.
-            _gifImage.Update(1);
+            // The GIF advances by the time since the last frame, at gifSpeed.
+            _gifImage.Update(DBaseAd.gifSpeed);
             _tex = _gifImage.GetCurrentFrame().tex;
         }
     }

@@ -12,7 +12,7 @@ namespace Syvotor
         #region Variables
 
         #region Constants
-        private const float gifSpeed = 1.0f;
+        internal const float gifSpeed = 1.0f;
         #endregion
 
         #region Variables that can be set from the Inspector
